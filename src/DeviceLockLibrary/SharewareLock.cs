@@ -197,10 +197,10 @@ namespace SharewareLibrary
                     Private_Encode(expDate.ToLongDateString(), out sskey_hex, out skey_hex);
 
                     // Set the keys into the registry
-                    prodKey.SetValue("", keys[0]);
-                    prodKey.SetValue("", keys[1]);
-                    prodKey.SetValue("", skey_hex);
-                    prodKey.SetValue("", sskey_hex);
+                    prodKey.SetValue("k0", keys[0]);
+                    prodKey.SetValue("k1", keys[1]);
+                    prodKey.SetValue("ss", skey_hex);
+                    prodKey.SetValue("s", sskey_hex);
                 }
 
                 // The key exists, so we will assume its in a valid state
@@ -324,8 +324,8 @@ namespace SharewareLibrary
                 {
                     // We have an expiration for demo info, so lets use it
                     prodKey = Registry.CurrentUser.OpenSubKey(nonsecureLocation, false);
-                    ss = prodKey.GetValue("").ToString();
-                    s = prodKey.GetValue("").ToString();
+                    ss = prodKey.GetValue("ss").ToString();
+                    s = prodKey.GetValue("s").ToString();
 
                     // Get the expiration date
                     expiration = DateTime.Parse(Decode(s, ss));
@@ -358,8 +358,8 @@ namespace SharewareLibrary
                         Private_Encode(expiration.ToLongDateString(), out s, out ss);
 
                         // Set the keys into the registry
-                        prodKey.SetValue("", ss);
-                        prodKey.SetValue("", s);
+                        prodKey.SetValue("ss", ss);
+                        prodKey.SetValue("s", s);
                     }
                 }
                 return demoDaysRemaining;
@@ -387,8 +387,8 @@ namespace SharewareLibrary
             Private_Encode(expiration.ToLongDateString(), out s, out ss);
 
             // Set the keys into the registry
-            prodKey.SetValue("", ss);
-            prodKey.SetValue("", s);
+            prodKey.SetValue("ss", ss);
+            prodKey.SetValue("s", s);
         }
 
         // ==========================================================================================
@@ -407,8 +407,8 @@ namespace SharewareLibrary
             Private_Encode(expiration.ToLongDateString(), out s, out ss);
 
             // Set the keys into the registry
-            prodKey.SetValue("", ss);
-            prodKey.SetValue("", s);
+            prodKey.SetValue("ss", ss);
+            prodKey.SetValue("s", s);
         }
         #endregion
         #region Private variables used to store the state of the object
