@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SharewareLibrary;
 using Xunit;
 
 namespace SharewareLibrary.Tests
